@@ -245,7 +245,7 @@ namespace LantaRex
 
             logger.Info("");
             TriResult result;
-            SqlConnection conn = IdLibrary.OpenDbConnection(mDataSource, aDbName, mDbUserId, mDbUserPassword);
+            SqlConnection conn = IdLibrary.IdLibrary.OpenDbConnection(mDataSource, aDbName, mDbUserId, mDbUserPassword);
             if (conn == null)
             {
                 logger.Error("LoadOfficeListFromDb: Can't open connection to database '" + aDbName + "'");
@@ -384,7 +384,7 @@ namespace LantaRex
 
                 try
                 {
-                    conn = IdLibrary.OpenDbConnection(mDataSource, aDbName, mDbUserId, mDbUserPassword);
+                    conn = IdLibrary.IdLibrary.OpenDbConnection(mDataSource, aDbName, mDbUserId, mDbUserPassword);
                     if (conn == null)
                     {
                         dataCell.Text = "Can't open connection to database '" + aDbName + "'";
@@ -404,7 +404,7 @@ namespace LantaRex
                 {
                     txn = conn.BeginTransaction();
                     result = FloorItem.DropTable("FloorItem", conn, txn);
-                    if (IdLibrary.AnyIdError(result))
+                    if (IdLibrary.IdLibrary.AnyIdError(result))
                     {
                         logger.Info("CreateDatabase: Initial drop of 'FloorItem' returned " + result + ", ignore");
                     }
@@ -431,7 +431,7 @@ namespace LantaRex
                     txn = conn.BeginTransaction();
                     result = FloorItem.CreateTable("FloorItem", conn, txn);
                     logger.Info("CreateDatabase: CreateTable returned " + result);
-                    if (IdLibrary.AnyIdError(result))
+                    if (IdLibrary.IdLibrary.AnyIdError(result))
                     {
                         dataCell.Text = "Create of 'FloorItem' failed";
                         logger.Info("CreateDatabase: Create of 'FloorItem' failed (Cnt=" + result + ")");
@@ -459,7 +459,7 @@ namespace LantaRex
                     txn = conn.BeginTransaction();
 
                     result = mFloorItem.InsertRecord("FloorItem", conn, txn);
-                    if (IdLibrary.AnyIdError(result))
+                    if (IdLibrary.IdLibrary.AnyIdError(result))
                     {
                         dataCell.Text = "Insert record 1 for 'FloorItem' failed";
                         logger.Info("CreateDatabase: Insert record 1 for 'FloorItem' failed (Cnt=" + result + ")");

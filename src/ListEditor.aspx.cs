@@ -341,7 +341,7 @@ namespace LantaRex
 
             // A null connection means the open failed. In that case mOfficeItem stays an empty new
             // OfficeItem, and Page_Init stops before copying its lists.
-            SqlConnection conn = IdLibrary.OpenDbConnection(mDataSource, aDbName, mDbUserId, mDbUserPassword);
+            SqlConnection conn = IdLibrary.IdLibrary.OpenDbConnection(mDataSource, aDbName, mDbUserId, mDbUserPassword);
             if (conn == null)
             {
                 logger.Error("LoadOfficeFromDb: Can't open connection to database '" + aDbName + "'");
