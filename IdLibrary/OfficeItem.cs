@@ -31,10 +31,11 @@ namespace IdLibrary
 
         /// <summary>
         /// Reads the first office that aWhere selects, with its occupant, computers and phones.
+        /// aWhere may name the values aArgs as @p0, @p1, ...
         /// </summary>
-        public TriResult SqlSelectByWhere(string aTable, SqlConnection aConn, string aWhere)
+        public TriResult SqlSelectByWhere(string aTable, SqlConnection aConn, string aWhere, params object[] aArgs)
         {
-            return SelectFirst(aTable, aConn, aWhere);
+            return SelectFirst(aTable, aConn, aWhere, aArgs);
         }
 
         internal override void LoadChildren(SqlConnection aConn)
