@@ -447,17 +447,18 @@ namespace LantaRex
         private bool FillListWithIdentifiers()
         {
             // The list is rebuilt from the in-memory office data. List position i matches item i
-            // only because the items are added in collection order.
+            // only because the items are added in collection order. Each entry's value is its
+            // position, so that two items with the same identifier can each be selected.
             ListBox1.Items.Clear();
             if (mCurrentTab == _Default.TabEntry.COMPUTERS)
                 foreach (ComputerItem curCi in mOfficeItem.ComputersValue)
                 {
-                    ListBox1.Items.Add(curCi.OsVersionValue);
+                    ListBox1.Items.Add(new ListItem(curCi.OsVersionValue, ListBox1.Items.Count.ToString()));
                 }
             else
                 foreach (PhoneItem curPi in mOfficeItem.PhonesValue)
                 {
-                    ListBox1.Items.Add(curPi.SerialNumberValue);
+                    ListBox1.Items.Add(new ListItem(curPi.SerialNumberValue, ListBox1.Items.Count.ToString()));
                 }
             // The selection is restored from the index saved in ViewState, because the rebuilt
             // list starts with no selection.
@@ -472,11 +473,11 @@ namespace LantaRex
         /// <returns></returns>
         private object GetCurrentlySelectedItem()
         {
-            // SelectedValue is the display text. The item is found again by that text, not by its
-            // position.
-            if (ListBox1.SelectedIndex < 0) return null;
-            object curItem = GetItem(ListBox1.SelectedValue);
-            return curItem;
+            // The item is taken at the selected position, which the selected text must still match.
+            int curIdx = GetCurrentlySelectedIndex();
+            if (curIdx < 0) return null;
+            if (mCurrentTab == _Default.TabEntry.COMPUTERS) return mOfficeItem.ComputersValue.ElementAtOrDefault(curIdx);
+            return mOfficeItem.PhonesValue.ElementAtOrDefault(curIdx);
         }
 
         /// <summary>
@@ -489,7 +490,7 @@ namespace LantaRex
             // This returns -1 both when nothing is selected and when the selected text no longer
             // matches an item.
             if (ListBox1.SelectedIndex < 0) return -1;
-            curItem = GetItem(ListBox1.SelectedValue);
+            curItem = GetItem(ListBox1.SelectedItem.Text);
             if (curItem == null) return -1;
 
             return ListBox1.SelectedIndex;
@@ -799,9 +800,8 @@ namespace LantaRex
             int curListIdx = GetCurrentListIndexFromViewState();
             logger.Info("ListBox1_SelectedIndexChanged: curListIdx=" + curListIdx);
 
-            // The office-list index of the selected text is saved rather than the list-box
-            // position. The two match only while the list mirrors the collection order.
-            int selIdx = FindItem(ListBox1.SelectedValue);
+            // The list-box position is saved, which is also the item's index in the office list.
+            int selIdx = GetCurrentlySelectedIndex();
             if (selIdx < 0)
             {
                 // If the selected text no longer matches any item, the saved index is cleared and

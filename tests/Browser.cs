@@ -33,7 +33,7 @@ namespace LantaRex.Tests
 
         /// <summary>
         /// Posts the form with the fields whose names end with the given keys set to the given values;
-        /// a value of null leaves that field out.
+        /// a value of null leaves that field out, and a list's option may be given by its text.
         /// </summary>
         public Browser Post(params (string Name, string Value)[] aChanges)
         {
@@ -42,7 +42,8 @@ namespace LantaRex.Tests
             {
                 string full = Names().FirstOrDefault(n => n.EndsWith("$" + name) || n == name) ?? name;
                 fields.RemoveAll(f => f.Key == full);
-                if (value != null) fields.Add(new KeyValuePair<string, string>(full, value));
+                int option = Array.IndexOf(Options(name), value);
+                if (value != null) fields.Add(new KeyValuePair<string, string>(full, option < 0 ? value : OptionValues(name)[option]));
             }
             string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]* action=\"([^\"]*)\"").Groups[1].Value);
             return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(Url, action)) { Content = new FormUrlEncodedContent(fields) });
@@ -61,8 +62,21 @@ namespace LantaRex.Tests
         /// </summary>
         public string[] Options(string aName)
         {
+            return OptionMatches(aName).Select(m => WebUtility.HtmlDecode(m.Groups[2].Value)).ToArray();
+        }
+
+        /// <summary>
+        /// The values of those options, which a post sends in place of their text.
+        /// </summary>
+        public string[] OptionValues(string aName)
+        {
+            return OptionMatches(aName).Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToArray();
+        }
+
+        private IEnumerable<Match> OptionMatches(string aName)
+        {
             Match select = Regex.Match(Html, "<select name=\"[^\"]*\\$" + aName + "\"[^>]*>(.*?)</select>", RegexOptions.Singleline);
-            return Regex.Matches(select.Groups[1].Value, "<option[^>]*>([^<]*)</option>").Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToArray();
+            return Regex.Matches(select.Groups[1].Value, "<option[^>]* value=\"([^\"]*)\"[^>]*>([^<]*)</option>");
         }
 
         public string Value(string aId)

@@ -38,6 +38,21 @@ namespace LantaRex.Tests
         }
 
         [Fact]
+        public void SecondOfTwoComputersWithTheSameOsVersionStaysSelectedAndIsTheOneChanged()
+        {
+            Browser b = OpenEditor("102", "Computers");
+            b.Click("AddButton", ("ItemText1", "1"), ("ItemText2", "2"), ("ItemText3", "Debian 12"));
+            b.Click("AddButton", ("ItemText1", "3"), ("ItemText2", "4"), ("ItemText3", "Debian 12"));
+            b.Post(("ListBox1", b.OptionValues("ListBox1")[2]));
+            Assert.Equal("3", b.Value("ItemText1"));
+            b.Click("ModifyButton", ("ItemText2", "8"));
+            Assert.Equal("8", b.Value("ItemText2"));
+            b.Click("DeleteButton");
+            Assert.Equal(new[] { "Ubuntu 22.04", "Debian 12" }, b.Options("ListBox1"));
+            Assert.Equal("1", new Browser().Get(b.Url.ToString()).Post(("ListBox1", "Debian 12")).Value("ItemText1"));
+        }
+
+        [Fact]
         public void PhonesAreAddedModifiedAndDeleted()
         {
             Browser b = OpenEditor("103", "Phones");
