@@ -455,7 +455,7 @@ namespace LantaRex
                 {
                     ListBox1.Items.Add(new ListItem(curCi.OsVersionValue, ListBox1.Items.Count.ToString()));
                 }
-            else
+            else if (mCurrentTab == _Default.TabEntry.PHONES)
                 foreach (PhoneItem curPi in mOfficeItem.PhonesValue)
                 {
                     ListBox1.Items.Add(new ListItem(curPi.SerialNumberValue, ListBox1.Items.Count.ToString()));
