@@ -371,7 +371,6 @@ namespace LantaRex
             TriResult result;
             SqlConnection conn = null;
             SqlTransaction txn = null;
-            Exception ex;
 
             try
             {
@@ -392,9 +391,8 @@ namespace LantaRex
                         return false;
                     }
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    ex = ex1;
                     dataCell.Text = "Open DB got ex: " + ex;
                     logger.Error("CreateDatabase: Open DB got ex: " + ex);
                     return false;
@@ -415,9 +413,8 @@ namespace LantaRex
 
                     txn.Commit(); txn = null;
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    ex = ex2;
                     dataCell.Text = "DropTable got ex: " + ex;
                     logger.Error("CreateDatabase: DropTable got ex: " + ex);
                     if (txn != null) { txn.Rollback(); txn = null; }
@@ -443,9 +440,8 @@ namespace LantaRex
                     logger.Info("CreateDatabase: Create of 'FloorItem' success");
                     txn.Commit(); txn = null;
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    ex = ex3;
                     dataCell.Text = "CreateTable got ex: " + ex;
                     logger.Error("CreateDatabase: CreateTable got ex: " + ex);
                     if (txn != null) { txn.Rollback(); txn = null; }
@@ -468,9 +464,8 @@ namespace LantaRex
                         return false;
                     }
                 }
-                catch (Exception ex4)
+                catch (Exception ex)
                 {
-                    ex = ex4;
                     dataCell.Text = "CreateTable got ex: " + ex;
                     logger.Error("CreateDatabase: CreateTable got ex: " + ex);
                     if (txn != null) { txn.Rollback(); txn = null; }
@@ -485,9 +480,8 @@ namespace LantaRex
                 logger.Info("CreateDatabase:6: return success");
                 return true;
             }
-            catch (Exception ex5)
+            catch (Exception ex)
             {
-                ex = ex5;
                 dataCell.Text = "CreateDatabase got ex: " + ex;
                 logger.Error("CreateDatabase: got ex: " + ex);
                 if (txn != null) { txn.Rollback(); txn = null; }
